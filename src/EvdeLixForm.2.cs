@@ -8,8 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
-using LorvedorTofApi;
-using Lorvedor_Tof_Api_Ext;
+using Blt_Tof_Api_Ext;
 
 namespace EvdeLix
 {
@@ -22,7 +21,7 @@ namespace EvdeLix
         /// <summary>
         /// Current frames image data
         /// </summary>
-        Queue<LorvedorTofApiFrameExt> framesImageDataQueue_ = new Queue<LorvedorTofApiFrameExt>();
+        Queue<BltTofApiFrameExt> framesImageDataQueue_ = new Queue<BltTofApiFrameExt>();
         /// <summary>
         /// Protect the frames image data queue
         /// </summary>
@@ -31,7 +30,7 @@ namespace EvdeLix
         /// <summary>
         /// Current frames register data
         /// </summary>
-        Queue<LorvedorTofApiFrameExt> framesRegisterDataQueue_ = new Queue<LorvedorTofApiFrameExt>();
+        Queue<BltTofApiFrameExt> framesRegisterDataQueue_ = new Queue<BltTofApiFrameExt>();
         /// <summary>
         /// Protect the frames register data queue
         /// </summary>
@@ -124,12 +123,12 @@ namespace EvdeLix
 
             programMode_ = windowConfig.programMode;
 
-            lorvedorTofApiExt_ = windowConfig.lorvedorTofApiExt;
+            bltTofApiExt_ = windowConfig.bltTofApiExt;
             // From here on, frameArrived can be called by the API before the form has loaded.
             // Frames are only queued until the consumer threads start in EvdeLixForm_Load.
-            lorvedorTofApiExt_.frameArrived += new LorvedorTofApiExt.FrameArrivedHandler(frameArrived);
-            lorvedorTofApiExt_.infoEvent += new LorvedorTofApiExt.InfoEventHandler(infoEvent);
-            lorvedorTofApiExt_.connectionModeChangedEvent += new LorvedorTofApiExt.ConnectionModeChangedEventHandler(connectionModeChanged);
+            bltTofApiExt_.frameArrived += new BltTofApiExt.FrameArrivedHandler(frameArrived);
+            bltTofApiExt_.infoEvent += new BltTofApiExt.InfoEventHandler(infoEvent);
+            bltTofApiExt_.connectionModeChangedEvent += new BltTofApiExt.ConnectionModeChangedEventHandler(connectionModeChanged);
 
             // Set window text to visualizer version
             this.Text += " V" + Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
@@ -137,12 +136,14 @@ namespace EvdeLix
             // Place window in the desired location
             if (windowConfig.windowState == 5)
             {
-                // State 5 stores the position as the saved location, which EvdeLixForm_Load then
-                // applies. The other states size the window directly, but EvdeLixForm_Load later
-                // sets Location and Size from settings and can override them.
+                // State 5 stores the position as the saved location, which is applied below.
                 Properties.Settings.Default.mainPos = new Point(windowConfig.windowPosX, windowConfig.windowPosY);
             }
-            else if (windowConfig.windowState == 1)
+            // The saved Location and Size come first, so that states 1–4 below replace them.
+            StartPosition = FormStartPosition.Manual;
+            Location = Properties.Settings.Default.mainPos;
+            Size = Properties.Settings.Default.mainSize;
+            if (windowConfig.windowState == 1)
             {
                 bttnFullscreen_Click(null, null);
             }
@@ -278,11 +279,6 @@ namespace EvdeLix
         {
             try
             {
-                // The saved Location and Size are applied here and replace any placement the
-                // constructor made for states 1–4.
-                Location = Properties.Settings.Default.mainPos;
-                Size = Properties.Settings.Default.mainSize;
-
                 // Get channels and colormap last used
                 numPic0Channel.Value = Properties.Settings.Default.pic0Channel;
                 // Setting Value raises no event if it already equals the stored value, so the
@@ -656,17 +652,17 @@ namespace EvdeLix
         /// <summary>
         /// Delegate called  when a new frame was fully received and parsed.
         /// </summary>
-        private void frameArrived( LorvedorTofApiFrameExt frameToClone )
+        private void frameArrived( BltTofApiFrameExt frameToClone )
         {
             // Clone the frame and copy in the latest version.
             if( frameToClone.channelExts != null )
             {
-                LorvedorTofApiFrameExt newFrame;
+                BltTofApiFrameExt newFrame;
                 try
                 {
                     // The frame is copied before queuing because the display thread uses it later,
                     // after this callback has returned.
-                    newFrame = new LorvedorTofApiFrameExt( frameToClone );
+                    newFrame = new BltTofApiFrameExt( frameToClone );
                 }
                 catch(System.OutOfMemoryException)
                 {
@@ -699,12 +695,12 @@ namespace EvdeLix
             // Add Register data
             if( frameToClone.registers != null )
             {
-                LorvedorTofApiFrameExt newFrameRegister;
+                BltTofApiFrameExt newFrameRegister;
                 try
                 {
                     // The register queue gets its own full copy, so the image and register
                     // consumers never share a frame object.
-                    newFrameRegister = new LorvedorTofApiFrameExt(frameToClone);
+                    newFrameRegister = new BltTofApiFrameExt(frameToClone);
                 }
                 catch (System.OutOfMemoryException)
                 {

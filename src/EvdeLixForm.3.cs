@@ -123,8 +123,8 @@ namespace EvdeLix
                         // Update hover and click value labels:
                         this.Invoke((MethodInvoker)delegate()
                         {
-                            lbHoverValues.Text = hValue;
-                            lbClickValues.Text = hValue2;
+                            lbMouseHoverValue.Text = hValue;
+                            lbMouseClickValue.Text = hValue2;
                         });
 
                         string chNames = "";
@@ -392,6 +392,22 @@ namespace EvdeLix
 
                         this.Invoke((MethodInvoker)delegate()
                         {
+                            // Data header of the drawn frame: temperatures in °C / °F.
+                            lblFrameCounter.Text = frame.frameCounter.ToString();
+                            lbTempMain.Text = frame.mainTemperature.ToString("F1") + " / " + (frame.mainTemperature * 9 / 5 + 32).ToString("F1");
+                            lbTempLed.Text = frame.ledTemperature.ToString("F1") + " / " + (frame.ledTemperature * 9 / 5 + 32).ToString("F1");
+                            // In auto mode the boxes show the range in use. Their TextChanged
+                            // handlers are detached then, so this text is not parsed back.
+                            if (pic0ColorMapAuto_)
+                            {
+                                tbPic0ColorMapMin.Text = pic0ColorMapMin_.ToString("F0");
+                                tbPic0ColorMapMax.Text = pic0ColorMapMax_.ToString("F0");
+                            }
+                            if (pic1ColorMapAuto_)
+                            {
+                                tbPic1ColorMapMin.Text = pic1ColorMapMin_.ToString("F0");
+                                tbPic1ColorMapMax.Text = pic1ColorMapMax_.ToString("F0");
+                            }
                             lbChannelNames.Text = chNames;
                             lbPic0Name.Text = pic0ChName;
                             lbPic1Name.Text = pic1ChName;
@@ -460,6 +476,24 @@ namespace EvdeLix
                             this.Invoke((MethodInvoker)delegate ()
                             {
                                 Console.WriteLine("register address: " + s_registerName + " value: " + s_registerValue);
+                                // The value goes into every custom register row of this address,
+                                // in hex when the row's hex box is ticked.
+                                for (int i = 0; i < CUSTOM_REGS_COUNT; ++i)
+                                {
+                                    if (bltTofApiExt_.stringToRegisterAddress(comboCustomRegsTexts_[i]) == bltTofApiExt_.stringToRegisterAddress(s_registerAddress))
+                                    {
+                                        tbCustomRegs_[i].Text = cbCustomRegsChecked_[i] ? s_registerValueHex : s_registerValue;
+                                    }
+                                }
+                                // HDR is field 1 of HDR_MODE, AEC field 3 of INTEGRATION_TIME_GRAY_5_TO_0.
+                                if (s_registerName == BltTofRegister.RegisterName.HDR_MODE.ToString())
+                                {
+                                    cbHdr.Checked = register[1] == 1;
+                                }
+                                if (s_registerName == BltTofRegister.RegisterName.INTEGRATION_TIME_GRAY_5_TO_0.ToString())
+                                {
+                                    cbAec.Checked = register[3] == 1;
+                                }
                             });
                             // The short pause between register entries spaces out the UI-thread
                             // calls.
@@ -539,7 +573,7 @@ namespace EvdeLix
                 return;
             }
             Status status = bltTofApiExt_.setIntegrationTime(intTime);
-            if (status != Status.SUCCESS)
+            if (status != Status.STATUS_OK)
             {
                 signalControlInterfaceBad();
             }
@@ -553,7 +587,7 @@ namespace EvdeLix
         {
             uint intTime = 0;
             Status status = bltTofApiExt_.getIntegrationTime(ref intTime);
-            if (status == Status.SUCCESS)
+            if (status == Status.STATUS_OK)
             {
                 tbIntegrationTime.Text = intTime.ToString();
                 signalControlInterfaceGood();
@@ -580,7 +614,7 @@ namespace EvdeLix
                 return;
             }
             Status status = bltTofApiExt_.setFrameRate(frameRate);
-            if (status != Status.SUCCESS)
+            if (status != Status.STATUS_OK)
             {
                 signalControlInterfaceBad();
             }
@@ -595,7 +629,7 @@ namespace EvdeLix
             float frameRate = 0;
             Status status = bltTofApiExt_.getFrameRate(ref frameRate);
 
-            if (status == Status.SUCCESS)
+            if (status == Status.STATUS_OK)
             {
                 tbFrameRate.Text = frameRate.ToString();
                 signalControlInterfaceGood();
@@ -638,7 +672,7 @@ namespace EvdeLix
                 // writeRegister parses the value text. A parse failure surfaces as an exception,
                 // which is caught below.
                 Status status = bltTofApiExt_.writeRegister(addr, tb.Text);
-                if (status != Status.SUCCESS)
+                if (status != Status.STATUS_OK)
                 {
                     signalControlInterfaceBad();
                 }
@@ -679,7 +713,7 @@ namespace EvdeLix
             // The value is not returned here. It arrives later in a frame's register list, which
             // the register thread handles.
             Status status = bltTofApiExt_.readRegister(addr);
-            if (status != Status.SUCCESS)
+            if (status != Status.STATUS_OK)
             {
                 signalControlInterfaceBad();
             }
@@ -839,7 +873,7 @@ namespace EvdeLix
                                 if (addr >= 0)
                                 {
                                     Status status = bltTofApiExt_.readRegister(addr);
-                                    if (status != Status.SUCCESS)
+                                    if (status != Status.STATUS_OK)
                                     {
                                         signalControlInterfaceBad();
                                     }

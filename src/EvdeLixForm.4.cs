@@ -591,7 +591,7 @@ namespace EvdeLix
             // A message appears only on failure. A successful reset is silent.
             Status status = bltTofApiExt_.sendReset();
 
-            if (status != Status.BLT_TOF_SUCCESS)
+            if (status != Status.STATUS_OK)
             {
                 MessageBox.Show(status.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -600,7 +600,7 @@ namespace EvdeLix
         private void itemSaveRegMap_Click(object sender, EventArgs e)
         {
             Status status = bltTofApiExt_.writeRegMapToNvm();
-            if (status == Status.BLT_TOF_SUCCESS)
+            if (status == Status.STATUS_OK)
                 MessageBox.Show("Saved register map to NVM successfully", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
             else
                 MessageBox.Show("Error saving register map to NVM: " + status, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -611,7 +611,7 @@ namespace EvdeLix
         private void itemRestoreDefaultRegMap_Click(object sender, EventArgs e)
         {
             Status status = bltTofApiExt_.restoreDefaultRegMap();
-            if (status == Status.BLT_TOF_SUCCESS)
+            if (status == Status.STATUS_OK)
                 MessageBox.Show("Restored default register map successfully", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
             else
                 MessageBox.Show("Error restoring default register map", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -6,7 +6,7 @@ using System;
 
 namespace EvdeLix
 {
-    public partial class EvdeLixForm : System.Windows.Forms.Form, Lorvedor_Tof_Api_Ext.WindowInterface
+    public partial class EvdeLixForm : System.Windows.Forms.Form, Blt_Tof_Api_Ext.WindowInterface
 		{
         #region Windows Form Designer generated code
 
