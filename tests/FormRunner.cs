@@ -24,6 +24,7 @@ namespace EvdeLix.Tests
         public EvdeLixForm form;
         public BltTofApiExt api;
         public Thread uiThread;
+        IAsyncResult pending_;
 
         /// <summary>
         /// Starts with the settings at their defaults.
@@ -53,14 +54,23 @@ namespace EvdeLix.Tests
             Assert.True(shown.WaitOne(20000), "the window did not open");
         }
 
+        /// <summary>
+        /// Runs a function on the UI thread; fails if the UI thread does not answer within 20 s.
+        /// </summary>
         public T ui<T>(Func<T> function)
         {
-            return (T)form.Invoke(function);
+            if (!form.InvokeRequired)
+            {
+                return function();
+            }
+            IAsyncResult result = form.BeginInvoke(function);
+            Assert.True(result.AsyncWaitHandle.WaitOne(20000), "the UI thread does not answer");
+            return (T)form.EndInvoke(result);
         }
 
         public void ui(Action action)
         {
-            form.Invoke(action);
+            ui(() => { action(); return 0; });
         }
 
         /// <summary>
@@ -89,7 +99,7 @@ namespace EvdeLix.Tests
         /// </summary>
         public void beginCall(string method, params object[] args)
         {
-            form.BeginInvoke((Action)(() => typeof(EvdeLixForm).GetMethod(method, ANY).Invoke(form, args)));
+            begin(() => typeof(EvdeLixForm).GetMethod(method, ANY).Invoke(form, args));
         }
 
         public string text(string control)
@@ -115,7 +125,7 @@ namespace EvdeLix.Tests
         /// </summary>
         public void begin(Action action)
         {
-            form.BeginInvoke(action);
+            pending_ = form.BeginInvoke(action);
         }
 
         /// <summary>
@@ -166,6 +176,10 @@ namespace EvdeLix.Tests
         /// </summary>
         public void close()
         {
+            if (pending_ != null)
+            {
+                Assert.True(pending_.AsyncWaitHandle.WaitOne(10000), "a dialog is still open");
+            }
             if (uiThread.IsAlive)
             {
                 ui(() => form.Close());

@@ -29,5 +29,76 @@ namespace EvdeLix.Tests
                 Assert.Contains("Velbeza ToF Visualizer V1.0.0", runner.closeDialog("About this software"));
             }
         }
+
+        [Fact]
+        public void WindowStateArgumentsPlaceTheWindow()
+        {
+            Rectangle screen = Screen.PrimaryScreen.Bounds;
+            int w = screen.Width / 2, h = screen.Height / 2;
+            var cases = new[]
+            {
+                Tuple.Create(new[] { "normal", "0" }, new Rectangle(100, 100, 1000, 800)),
+                Tuple.Create(new[] { "normal", "2", "0", "1" }, new Rectangle(0, h, screen.Width, h)),
+                Tuple.Create(new[] { "normal", "3", "1", "0" }, new Rectangle(w, 0, w, screen.Height)),
+                Tuple.Create(new[] { "normal", "4", "1", "1" }, new Rectangle(w, h, w, h)),
+                Tuple.Create(new[] { "normal", "5", "30", "40" }, new Rectangle(30, 40, 1000, 800)),
+            };
+            foreach (var c in cases)
+            {
+                using (var runner = new FormRunner(c.Item1))
+                {
+                    Assert.Equal(c.Item2, runner.ui(() => runner.form.Bounds));
+                }
+            }
+        }
+
+        [Fact]
+        public void ManufacturingModeShowsTheReducedLayout()
+        {
+            using (var runner = new FormRunner("manufacturing"))
+            {
+                Assert.False(runner.ui(() => runner.get<MenuStrip>("msShortcuts").Visible || runner.get<GroupBox>("groupDataAnalysis").Visible
+                    || runner.get<ComboBox>("comboCustomReg1").Visible || runner.get<TextBox>("tbPic0ColorMapMin").Visible));
+                Assert.True(runner.ui(() => runner.get<ComboBox>("comboCustomReg0").Visible && runner.get<CheckBox>("cbPic0ColorMapAuto").Checked
+                    && runner.get<CheckBox>("cbPic1ColorMapSmooth").Checked));
+            }
+            using (var runner = new FormRunner("normal"))
+            {
+                Assert.True(runner.ui(() => runner.get<MenuStrip>("msShortcuts").Visible && runner.get<GroupBox>("groupDataAnalysis").Visible
+                    && runner.get<ComboBox>("comboCustomReg3").Visible));
+            }
+        }
+
+        [Fact]
+        public void MovedAndResizedWindowIsKeptAcrossRestarts()
+        {
+            var bounds = new Rectangle(50, 60, 900, 700);
+            using (var runner = new FormRunner())
+            {
+                runner.ui(() =>
+                {
+                    runner.form.Bounds = bounds;
+                    typeof(Form).GetMethod("OnResizeEnd", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(runner.form, new object[] { EventArgs.Empty });
+                });
+            }
+            using (var runner = new FormRunner(false))
+            {
+                Assert.Equal(bounds, runner.ui(() => runner.form.Bounds));
+            }
+        }
+
+        [Fact]
+        public void ClosingStopsTheThreadsAndUnhooksTheApi()
+        {
+            var runner = new FormRunner();
+            var threads = new[] { "calcStatisticsThread_", "frameRateThread_", "framesImageDataThread_", "framesRegisterDataThread_" };
+            var running = Array.ConvertAll(threads, name => runner.get<System.Threading.Thread>(name));
+            Assert.All(running, thread => Assert.True(thread.IsAlive));
+            runner.close();
+            Assert.All(running, thread => Assert.False(thread.IsAlive));
+            var field = typeof(BltTofApiExt).GetField("frameArrived", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Assert.Null(field.GetValue(runner.api));
+            runner.api.disconnect();
+        }
     }
 }
