@@ -35,11 +35,12 @@ namespace EvdeLix.Tests
 
         public FormRunner(bool resetSettings, params string[] args)
         {
-            if (resetSettings)
+            // Mono resets only settings that are loaded, so they are loaded first.
+            Settings.Default.Reload();
+            if (resetSettings && Settings.Default.ApplicationVersion != null)
             {
                 Settings.Default.Reset();
             }
-            Settings.Default.Reload();
             WindowConfig windowConfig = Program.createWindowConfig(args);
             api = windowConfig.bltTofApiExt;
             var shown = new ManualResetEvent(false);
