@@ -440,14 +440,22 @@ namespace Blt_Tof_Api_Ext
             return writeField(BltTofRegister.RegisterName.GLOBAL_OFFSET, (long)Math.Round(offset * 10.0));
         }
 
-        public Status setFrameMode(FrameMode frameMode)
+        /// <summary>
+        /// Sends a command to the connected camera.
+        /// </summary>
+        Status send(string what, Action<SimulatedCamera> command)
         {
             if (camera_ == null)
             {
-                return fail(Status.NOT_CONNECTED, "set frame mode");
+                return fail(Status.NOT_CONNECTED, what);
             }
-            camera_.setFrameMode(frameMode);
+            command(camera_);
             return Status.STATUS_OK;
+        }
+
+        public Status setFrameMode(FrameMode frameMode)
+        {
+            return send("set frame mode", camera => camera.setFrameMode(frameMode));
         }
 
         /// <summary>
@@ -455,32 +463,17 @@ namespace Blt_Tof_Api_Ext
         /// </summary>
         public Status sendReset()
         {
-            if (camera_ == null)
-            {
-                return fail(Status.NOT_CONNECTED, "reset");
-            }
-            camera_.reset();
-            return Status.STATUS_OK;
+            return send("reset", camera => camera.reset());
         }
 
         public Status writeRegMapToNvm()
         {
-            if (camera_ == null)
-            {
-                return fail(Status.NOT_CONNECTED, "save register map");
-            }
-            camera_.saveToNvm();
-            return Status.STATUS_OK;
+            return send("save register map", camera => camera.saveToNvm());
         }
 
         public Status restoreDefaultRegMap()
         {
-            if (camera_ == null)
-            {
-                return fail(Status.NOT_CONNECTED, "restore default register map");
-            }
-            camera_.restoreDefaults();
-            return Status.STATUS_OK;
+            return send("restore default register map", camera => camera.restoreDefaults());
         }
 
         /// <summary>
