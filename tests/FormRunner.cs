@@ -1,11 +1,9 @@
 using System;
-using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Blt_Tof_Api_Ext;
-using EvdeLix;
 using EvdeLix.Properties;
 using Xunit;
 
@@ -35,10 +33,11 @@ namespace EvdeLix.Tests
 
         public FormRunner(bool resetSettings, params string[] args)
         {
-            // Mono resets only settings that are loaded, so they are loaded first.
             Settings.Default.Reload();
-            if (resetSettings && Settings.Default.ApplicationVersion != null)
+            if (resetSettings)
             {
+                // Mono resets only the settings that are loaded: reading one loads them all.
+                GC.KeepAlive(Settings.Default.ApplicationVersion);
                 Settings.Default.Reset();
             }
             WindowConfig windowConfig = Program.createWindowConfig(args);
@@ -51,6 +50,7 @@ namespace EvdeLix.Tests
                 Application.Run(form);
             });
             uiThread.SetApartmentState(ApartmentState.STA);
+            uiThread.IsBackground = true;
             uiThread.Start();
             Assert.True(shown.WaitOne(20000), "the window did not open");
         }
