@@ -478,9 +478,10 @@ namespace EvdeLix
                                 Console.WriteLine("register address: " + s_registerName + " value: " + s_registerValue);
                                 // The value goes into every custom register row of this address,
                                 // in hex when the row's hex box is ticked.
+                                int registerAddress = bltTofApiExt_.stringToRegisterAddress(s_registerAddress);
                                 for (int i = 0; i < CUSTOM_REGS_COUNT; ++i)
                                 {
-                                    if (bltTofApiExt_.stringToRegisterAddress(comboCustomRegsTexts_[i]) == bltTofApiExt_.stringToRegisterAddress(s_registerAddress))
+                                    if (bltTofApiExt_.stringToRegisterAddress(comboCustomRegsTexts_[i]) == registerAddress)
                                     {
                                         tbCustomRegs_[i].Text = cbCustomRegsChecked_[i] ? s_registerValueHex : s_registerValue;
                                     }

@@ -22,7 +22,7 @@ namespace Blt_Tof_Api_Ext
         const float MIN_AMPLITUDE = 100;
         const float MAX_AMPLITUDE = 65535;
 
-        Dictionary<BltTofRegister.RegisterName, uint> registers_;
+        readonly Dictionary<BltTofRegister.RegisterName, uint> registers_;
         Dictionary<BltTofRegister.RegisterName, uint> nvm_;
         List<BltTofRegister.RegisterName> pendingReads_ = new List<BltTofRegister.RegisterName>();
         FrameMode streamedMode_ = FrameMode.Auto;
@@ -112,7 +112,10 @@ namespace Blt_Tof_Api_Ext
         {
             lock (registers_)
             {
-                registers_ = new Dictionary<BltTofRegister.RegisterName, uint>(nvm_);
+                foreach (var name in nvm_.Keys)
+                {
+                    registers_[name] = nvm_[name];
+                }
             }
             streamedMode_ = FrameMode.Auto;
         }
