@@ -265,8 +265,8 @@ namespace EvdeLix
             if (eventId == EventId.ControlInterfacErrorDetected)
             {
                 // Only control-interface errors change the window state here. Other event ids are
-                // ignored.
-                signalControlInterfaceBad();
+                // ignored. The API may report from a thread of its own.
+                this.Invoke((MethodInvoker)signalControlInterfaceBad);
             }
         }
 

@@ -222,6 +222,7 @@ namespace EvdeLix
                                     // 5. The coordinates are not mirrored, so on a flipped image
                                     // the box keeps its unflipped position.
                                     g0.DrawRectangle(Pens.Red, scale * x0 - 1, scale * y0 - 1, scale * (1 + x1 - x0) + 1, scale * (1 + y1 - y0) + 1);
+                                    g0.Dispose();
                                 }
                             }
                         }
@@ -271,6 +272,7 @@ namespace EvdeLix
                                 {
                                     Graphics g1 = Graphics.FromImage(pic1);
                                     g1.DrawRectangle(Pens.Red, scale * x0 - 1, scale * y0 - 1, scale * (1 + x1 - x0) + 1, scale * (1 + y1 - y0) + 1);
+                                    g1.Dispose();
                                 }
                             }
                         }
@@ -415,7 +417,10 @@ namespace EvdeLix
                             this.pbImagePic0.Width = width0;
                             this.pbImagePic0.Height = height0;
                             lbPic0Name.Top = pbImagePic0.Top - lbPic0Name.Height;
+                            // The replaced bitmaps are no longer shown and are released.
+                            Image oldPic0 = this.pbImagePic0.Image;
                             this.pbImagePic0.Image = pic0;
+                            if (oldPic0 != null) oldPic0.Dispose();
 
                             // The second box is placed 5 pixels right of the first, the same gap
                             // used when sizing them.
@@ -424,7 +429,9 @@ namespace EvdeLix
                             this.pbImagePic1.Height = height1;
                             lbPic1Name.Left = pbImagePic1.Left;
                             lbPic1Name.Top = pbImagePic1.Top - lbPic1Name.Height;
+                            Image oldPic1 = this.pbImagePic1.Image;
                             this.pbImagePic1.Image = pic1;
+                            if (oldPic1 != null) oldPic1.Dispose();
                         });
                     }
                 }
@@ -465,7 +472,7 @@ namespace EvdeLix
                     if (frame.registers != null)
                     {
                         // Any frame that carries registers counts as a live control link.
-                        signalControlInterfaceGood();
+                        this.Invoke((MethodInvoker)signalControlInterfaceGood);
 
                         foreach (BltTofRegister register in frame.registers)
                         {
@@ -876,7 +883,7 @@ namespace EvdeLix
                                     Status status = bltTofApiExt_.readRegister(addr);
                                     if (status != Status.STATUS_OK)
                                     {
-                                        signalControlInterfaceBad();
+                                        this.Invoke((MethodInvoker)signalControlInterfaceBad);
                                     }
                                 }
                             }

@@ -168,7 +168,7 @@ namespace EvdeLix
             var bltFramesExt = bltTofApiExt_.getFrameFromHistory(0);
             if (bltFramesExt != null)
             {
-                if (bltFramesExt.channelExts.Count > channel)
+                if (bltFramesExt.channelExts.Count > channel && channel >= 0)
                 {
                     int xRes = bltFramesExt.channelExts[channel].xRes;
                     // Maps control coordinates to sensor pixels. For example, a 320-wide box
@@ -192,7 +192,7 @@ namespace EvdeLix
 
             // While dragging, the current point becomes the up corner. The down corner is pulled
             // back whenever the pointer moves above or left of it, so down never exceeds up.
-            if (mouseDragging_)
+            if (mouseDragging_ && bltFramesExt != null && bltFramesExt.channelExts.Count > channel && channel >= 0)
             {
                 int xRes = bltFramesExt.channelExts[channel].xRes;
                 int yRes = bltFramesExt.channelExts[channel].yRes;
@@ -266,7 +266,7 @@ namespace EvdeLix
             // right-click to deselect.
             if (e.Button != MouseButtons.Left)
             {
-                mouseDownPosX_ = mouseUpPosY_ = -1;
+                mouseDownPosX_ = mouseUpPosX_ = -1;
                 mouseDownPosY_ = mouseUpPosY_ = -1;
             }
             else
@@ -283,10 +283,10 @@ namespace EvdeLix
 
                 var bltFramesExt = bltTofApiExt_.getFrameFromHistory(0);
                 int xRes = 0;
-                if (bltFramesExt != null)
+                if (bltFramesExt != null && bltFramesExt.channelExts.Count > channel && channel >= 0)
                 {
-                    // With no frame in history, xRes stays 0, the range check below fails, and the
-                    // previous corners are kept.
+                    // With no frame in history, or no such channel in it, xRes stays 0, the range
+                    // check below fails, and the previous corners are kept.
                     xRes = bltFramesExt.channelExts[channel].xRes;
                 }
                 int newMousePosX = e.X * xRes / pb.Width;

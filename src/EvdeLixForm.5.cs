@@ -182,10 +182,17 @@ namespace EvdeLix
             // device answers. The message box is then shown back on the UI thread through Invoke.
             ThreadStart threadStart = delegate()
             {
-                // If getDeviceInfo fails, its status is not checked, and the fields below are
-                // formatted from whatever deviceInfo holds.
+                // If getDeviceInfo fails, its status is shown instead of the fields.
                 BltTofApiExt.DeviceInfo deviceInfo;
-                bltTofApiExt_.getDeviceInfo(out deviceInfo);
+                Status status = bltTofApiExt_.getDeviceInfo(out deviceInfo);
+                if (status != Status.STATUS_OK)
+                {
+                    this.Invoke((MethodInvoker)delegate
+                    {
+                        MessageBox.Show("getDeviceInfo returned: " + status, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    });
+                    return;
+                }
                 string msg = "";
                 msg += "Device information:" + Environment.NewLine;
                 // Labels are padded to 30 characters so the values line up in one column in the
@@ -264,6 +271,7 @@ namespace EvdeLix
             // The text is copied out even on Cancel. Callers decide from the returned result
             // whether to use it.
             value = textBox.Text;
+            form.Dispose();
             return dialogResult;
         }
 

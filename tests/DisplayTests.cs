@@ -171,6 +171,20 @@ namespace EvdeLix.Tests
                 runner.waitFor(() => runner.get<Label>("lbMouseClickValue").Text == "", "no clicked value");
                 System.Threading.Thread.Sleep(2000);
                 Assert.Equal("", runner.text("lbStatsAverage"));
+
+                // A channel that the frame lacks, chosen before the next frame is drawn, selects
+                // nothing.
+                foreach (int channel in new[] { 4, -1 })
+                {
+                    runner.ui(() =>
+                    {
+                        runner.get<NumericUpDown>("numPic0Channel").Value = channel;
+                        runner.call("pbImagePic0_MouseDown", pb, at(runner, MouseButtons.Left, 5, 5));
+                        runner.call("pb_MouseMove", pb, at(runner, MouseButtons.Left, 8, 6));
+                        runner.call("pbImagePic0_MouseUp", pb, at(runner, MouseButtons.Left, 8, 6));
+                    });
+                    Assert.Equal("(#, #)", runner.text("lbMouseClickPos"));
+                }
             }
         }
 
