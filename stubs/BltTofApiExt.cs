@@ -231,6 +231,14 @@ namespace Blt_Tof_Api_Ext
             return status;
         }
 
+        /// <summary>
+        /// Reports a register that cannot be reached: no camera, or none with that register.
+        /// </summary>
+        Status failRegister(string what)
+        {
+            return fail(camera_ == null ? Status.NOT_CONNECTED : Status.UNKNOWN_REGISTER, what);
+        }
+
         BltTofRegister.RegisterName? nameOf(int address)
         {
             if (camera_ == null)
@@ -310,7 +318,7 @@ namespace Blt_Tof_Api_Ext
             var name = nameOf(address);
             if (name == null)
             {
-                return fail(camera_ == null ? Status.NOT_CONNECTED : Status.UNKNOWN_REGISTER, "read " + registerAddressToString(address));
+                return failRegister("read " + registerAddressToString(address));
             }
             camera_.requestRead(name.Value);
             return Status.STATUS_OK;
@@ -329,7 +337,7 @@ namespace Blt_Tof_Api_Ext
             register = null;
             if (registerNameToRegisterAddress(name) < 0)
             {
-                return fail(camera_ == null ? Status.NOT_CONNECTED : Status.UNKNOWN_REGISTER, "read " + name);
+                return failRegister("read " + name);
             }
             register = new BltTofRegister(name, camera_.readRegister(name));
             return Status.STATUS_OK;
@@ -344,7 +352,7 @@ namespace Blt_Tof_Api_Ext
             var name = nameOf(address);
             if (name == null)
             {
-                return fail(camera_ == null ? Status.NOT_CONNECTED : Status.UNKNOWN_REGISTER, "write " + registerAddressToString(address));
+                return failRegister("write " + registerAddressToString(address));
             }
             var register = new BltTofRegister(name.Value, 0);
             register.parse(text);
@@ -355,7 +363,7 @@ namespace Blt_Tof_Api_Ext
         {
             if (registerNameToRegisterAddress(register.name) < 0)
             {
-                return fail(camera_ == null ? Status.NOT_CONNECTED : Status.UNKNOWN_REGISTER, "write " + register.getRegisterName());
+                return failRegister("write " + register.getRegisterName());
             }
             if (!camera_.writeRegister(register.name, register.rawValue))
             {
