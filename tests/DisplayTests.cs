@@ -13,17 +13,12 @@ namespace EvdeLix.Tests
     {
         static string nl = Environment.NewLine;
 
-        static void waitForImages(FormRunner runner)
-        {
-            runner.waitFor(() => runner.get<PictureBox>("pbImagePic0").Image != null && runner.get<PictureBox>("pbImagePic1").Image != null, "both images");
-        }
-
         [Fact]
         public void ChannelsAreDrawnGreyOrColouredAndSmallBoxesGetWholeChannels()
         {
             using (var runner = new FormRunner())
             {
-                waitForImages(runner);
+                runner.waitForImages();
                 Assert.Equal("Distance:" + nl + "Amplitude:", runner.text("lbChannelNames"));
                 runner.ui(() =>
                 {
@@ -56,7 +51,7 @@ namespace EvdeLix.Tests
                 });
                 runner.waitFor(() => runner.get<Label>("lbPic1Name").Text == "Distance", "the channel's name");
                 runner.ui(() => runner.get<PictureBox>("pbImagePic1").Image = null);
-                waitForImages(runner);
+                runner.waitForImages();
                 // Both pictures show the same frame and range: picture 1 is picture 0 flipped.
                 runner.ui(() =>
                 {
@@ -103,7 +98,7 @@ namespace EvdeLix.Tests
         {
             using (var runner = new FormRunner())
             {
-                waitForImages(runner);
+                runner.waitForImages();
                 runner.waitFor(() => runner.text("tbPic0ColorMapMin") != "0", "the range");
                 runner.ui(() =>
                 {
@@ -128,7 +123,7 @@ namespace EvdeLix.Tests
         {
             using (var runner = new FormRunner())
             {
-                waitForImages(runner);
+                runner.waitForImages();
                 var pb = runner.get<PictureBox>("pbImagePic0");
                 runner.call("pb_MouseMove", pb, at(runner, MouseButtons.None, 5, 5));
                 runner.waitFor(() => runner.get<Label>("lbMouseHoverValue").Text.Split(new[] { nl }, StringSplitOptions.None).Select(l => l.EndsWith(" mm")).SequenceEqual(new[] { true, false }), "hover values");
@@ -238,7 +233,7 @@ namespace EvdeLix.Tests
             {
                 using (var runner = new FormRunner())
                 {
-                    waitForImages(runner);
+                    runner.waitForImages();
                     runner.click("itemSavePng");
                     runner.click("itemSaveJpeg");
                     runner.waitFor(() => Directory.Exists("JPEGs") && Directory.GetFiles("JPEGs").Length == 2 && Directory.GetFiles("PNGs").Length == 2, "the files");

@@ -122,6 +122,14 @@ namespace EvdeLix.Tests
         }
 
         /// <summary>
+        /// Waits until both pictures show an image.
+        /// </summary>
+        public void waitForImages()
+        {
+            waitFor(() => get<PictureBox>("pbImagePic0").Image != null && get<PictureBox>("pbImagePic1").Image != null, "both images");
+        }
+
+        /// <summary>
         /// Starts an action that opens a modal dialog; the dialog is handled by closeDialog.
         /// </summary>
         public void begin(Action action)

@@ -12,7 +12,7 @@ namespace EvdeLix.Tests
         {
             using (var runner = new FormRunner())
             {
-                runner.waitFor(() => runner.get<PictureBox>("pbImagePic0").Image != null && runner.get<PictureBox>("pbImagePic1").Image != null, "both images");
+                runner.waitForImages();
                 Assert.StartsWith("Visualizer - Velbeza ToF Suite V1.0.0", runner.ui(() => runner.form.Text));
                 Assert.Equal("Distance", runner.text("lbPic0Name"));
                 Assert.Equal("Amplitude", runner.text("lbPic1Name"));
