@@ -196,21 +196,21 @@ namespace EvdeLix
             {
                 int xRes = bltFramesExt.channelExts[channel].xRes;
                 int yRes = bltFramesExt.channelExts[channel].yRes;
-                int mdp = e.X * xRes / pb.Width;
-                int mup = e.Y * xRes / pb.Width;
-                if (mdp >= 0 && mdp < xRes && mup >= 0 && mup < yRes)
+                int dragPosX = e.X * xRes / pb.Width;
+                int dragPosY = e.Y * xRes / pb.Width;
+                if (dragPosX >= 0 && dragPosX < xRes && dragPosY >= 0 && dragPosY < yRes)
                 {
-                    if (mdp < mouseDownPosX_)
+                    if (dragPosX < mouseDownPosX_)
                     {
-                        mouseDownPosX_ = mdp;
+                        mouseDownPosX_ = dragPosX;
                     }
-                    mouseUpPosX_ = mdp;
+                    mouseUpPosX_ = dragPosX;
 
-                    if (mup < mouseDownPosY_)
+                    if (dragPosY < mouseDownPosY_)
                     {
-                        mouseDownPosY_ = mup;
+                        mouseDownPosY_ = dragPosY;
                     }
-                    mouseUpPosY_ = mup;
+                    mouseUpPosY_ = dragPosY;
                 }
 
                 // update click/selection label

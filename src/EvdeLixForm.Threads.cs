@@ -48,7 +48,7 @@ namespace EvdeLix
                     {
                         // Check for hovering over image:
                         int x = mousePosX_, y = mousePosY_;
-                        string hValue = "";
+                        string hoverValue = "";
                         // Negative coordinates mean the cursor is not over an image, and the hover
                         // text is then left empty.
                         if (x >= 0 && y >= 0)
@@ -59,19 +59,19 @@ namespace EvdeLix
                                 {
                                     if (x < channel.xRes && y < channel.yRes)
                                     {
-                                        if (hValue != "")
-                                            hValue += Environment.NewLine;
+                                        if (hoverValue != "")
+                                            hoverValue += Environment.NewLine;
                                         // Pixel data is row-major: index = x + y * xRes. Example:
                                         // x = 3, y = 2 with xRes = 320 gives 643.
-                                        hValue += channel.data[x + y * channel.xRes].ToString("F0") + BltTofApiExt.unitToString(channel.unit);
+                                        hoverValue += channel.data[x + y * channel.xRes].ToString("F0") + BltTofApiExt.unitToString(channel.unit);
                                     }
                                     else   // current pixel out of channelExt range
                                     {
-                                        if (hValue != "")
-                                            hValue += Environment.NewLine;
+                                        if (hoverValue != "")
+                                            hoverValue += Environment.NewLine;
                                         // A blank entry keeps one line per channel, so each label
                                         // line stays aligned with the channel-name list.
-                                        hValue += " ";
+                                        hoverValue += " ";
                                     }
                                 }
                             }
@@ -79,7 +79,7 @@ namespace EvdeLix
 
                         // Check for selecting area in image:
                         int x0 = mouseDownPosX_, y0 = mouseDownPosY_, x1 = mouseUpPosX_, y1 = mouseUpPosY_;
-                        string hValue2 = "";
+                        string clickValue = "";
                         if (x0 >= 0 && y0 >= 0 && x1 >= 0 && y1 >= 0)
                         {
                             for (int i = 0; i < frame.channelExts.Count; ++i)
@@ -94,8 +94,8 @@ namespace EvdeLix
                                     {
                                         if (channel.data.Count > 0 && x0 <= x1 && y0 <= y1)
                                         {
-                                            if (hValue2 != "")
-                                                hValue2 += Environment.NewLine;
+                                            if (clickValue != "")
+                                                clickValue += Environment.NewLine;
                                             List<double> values = new List<double>();
                                             // Both ends are inclusive. Example: x 2..4 and y 1..2
                                             // average 3 × 2 = 6 pixels.
@@ -107,14 +107,14 @@ namespace EvdeLix
                                                 }
                                             }
 
-                                            hValue2 += values.Average().ToString("F0") + BltTofApiExt.unitToString(channel.unit);
+                                            clickValue += values.Average().ToString("F0") + BltTofApiExt.unitToString(channel.unit);
                                         }
                                     }
                                     else   // current pixel out of channelExt range
                                     {
-                                        if (hValue2 != "")
-                                            hValue2 += Environment.NewLine;
-                                        hValue2 += " ";
+                                        if (clickValue != "")
+                                            clickValue += Environment.NewLine;
+                                        clickValue += " ";
                                     }
                                 }
                             }
@@ -123,8 +123,8 @@ namespace EvdeLix
                         // Update hover and click value labels:
                         this.Invoke((MethodInvoker)delegate()
                         {
-                            lbMouseHoverValue.Text = hValue;
-                            lbMouseClickValue.Text = hValue2;
+                            lbMouseHoverValue.Text = hoverValue;
+                            lbMouseClickValue.Text = clickValue;
                         });
 
                         string chNames = "";
