@@ -654,17 +654,16 @@ namespace EvdeLix
         private void bttnCustomRegSet_Click(object sender, EventArgs e)
         {
             int i;
-            for (i = 0; i < 4; ++i)
+            for (i = 0; i < CUSTOM_REGS_COUNT; ++i)
             {
                 if (bttnSetCustomRegs_[i] == sender)
                     break;
             }
-            if (i >= 4)
+            if (i >= CUSTOM_REGS_COUNT)
                 return;
 
             ComboBox cb = comboCustomRegs_[i];
             TextBox tb = tbCustomRegs_[i];
-            CheckBox cbr = cbCustomRegs_[i];
             int addr = bltTofApiExt_.stringToRegisterAddress(cb.Text);
             if (addr == -1)
             {
@@ -697,17 +696,16 @@ namespace EvdeLix
         private void bttnCustomRegGet_Click(object sender, EventArgs e)
         {
             int i;
-            for (i = 0; i < 4; ++i)
+            for (i = 0; i < CUSTOM_REGS_COUNT; ++i)
             {
                 if (bttnGetCustomRegs_[i] == sender)
                     break;
             }
-            if (i >= 4)
+            if (i >= CUSTOM_REGS_COUNT)
                 return;
 
             ComboBox cb = comboCustomRegs_[i];
             TextBox tb = tbCustomRegs_[i];
-            CheckBox cbr = cbCustomRegs_[i];
 
             int addr = bltTofApiExt_.stringToRegisterAddress(cb.Text);
             if (addr == -1)
@@ -869,10 +867,9 @@ namespace EvdeLix
 
                     if (bltTofApiExt_.isConnected)
                     {
-                        for (int i = 0; i < 4; ++i)
+                        for (int i = 0; i < CUSTOM_REGS_COUNT; ++i)
                         {
-                            CheckBox cbr = cbGetCustomRegs_[i];
-                            if (cbr.Checked)
+                            if (cbGetCustomRegs_[i].Checked)
                             {
                                 // The register is read from the combo text cached in
                                 // comboCustomRegsTexts_, not from the control itself, since this
