@@ -30,8 +30,6 @@ namespace EvdeLix
             }
         }
 
-        /**************** SECTION: Event handlers **********************************************************/
-
         private void cbAec_CheckedChanged(object sender, EventArgs e)
         {
             BltTofRegister register;
