@@ -818,9 +818,9 @@ namespace EvdeLix
             // Each tick moves every color channel 1/8 of the way toward the default control color,
             // rounding up. Example: R 255 toward 240 gives ceil((7·255+240)/8) = 254. Starting
             // from a color above the target, rounding up can leave it stuck up to 7 units above.
-            int now_r = (int)Math.Ceiling((double)(offsetR * now.R + SystemColors.Control.R) / 8.0f);
-            int now_g = (int)Math.Ceiling((double)(offsetG * now.G + SystemColors.Control.G) / 8.0f);
-            int now_b = (int)Math.Ceiling((double)(offsetB * now.B + SystemColors.Control.B) / 8.0f);
+            int now_r = (int)Math.Ceiling((offsetR * now.R + SystemColors.Control.R) / 8.0);
+            int now_g = (int)Math.Ceiling((offsetG * now.G + SystemColors.Control.G) / 8.0);
+            int now_b = (int)Math.Ceiling((offsetB * now.B + SystemColors.Control.B) / 8.0);
             pbLogo.BackColor = Color.FromArgb(now_r, now_g, now_b);
         }
 
